@@ -328,7 +328,7 @@ namespace Podkova
             var mesh = new Mesh(); mesh.CombineMeshes(combines.ToArray()); return mesh;
         }
 
-        void Trees()
+        internal void Trees()
         {
             bark = Mat("Kůra", Catalog.Hex("#5e4c38"), "Wood");
             foliage = Mat("Listoví", Catalog.Hex("#4d602f"));
