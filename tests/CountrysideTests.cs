@@ -47,7 +47,7 @@ namespace Podkova.Tests
             Assert.Equal(new[] { true, true, true, true, true, false }, world.gates.Select(g => g.jump));
             Assert.Equal(3 * 8, Parts(world.gates[0], "Barevná bariéra"));
             var pad = new Color(0x31 / 255f, 0x56 / 255f, 0x6a / 255f);
-            Assert.Equal(12, world.gates[0].root.transform.Cast<Transform>().Count(t => t.GetComponent<Renderer>().sharedMaterial.color.Equals(pad)));
+            Assert.Equal(12, world.gates[0].root.transform.Cast<Transform>().Count(t => t.gameObject.name == "Barevná bariéra" && t.GetComponent<Renderer>().sharedMaterial.color.Equals(pad)));
             PlayerLoop.RunFrame();
             Assert.Equal(world.gates.Select(g => g.root.transform), world.courseRoot.Cast<Transform>());
         }
