@@ -16,7 +16,7 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => o != null && !o.destroyed;
         // Destroy waits for the end of the frame, as in the engine.
         public static void Destroy(Object o) => doomed.Add(o);
-        // Assets copy their data in and out, so a memberwise copy is a whole one.
+        // A mesh copies its vertices and triangles in and out, so editing a copy's leaves the original as it was.
         public static T Instantiate<T>(T original) where T : Object => (T)original.MemberwiseClone();
         internal virtual void Remove() => destroyed = true;
         internal static void RemoveDoomed()
