@@ -15,6 +15,7 @@ namespace Podkova
         readonly List<Material> materials = new List<Material>();
         Mesh trunkMesh, crownMesh;
         Material bark, foliage;
+        Material rings;
 
         /// <summary>
         /// Closed loop: the last point repeats the first, so the final segment returns the trail to
@@ -60,8 +61,8 @@ namespace Podkova
         public Material Mat(string name, Color color, string tex = null, float gloss = .12f)
         {
             // Every material built here is instanced and kept in the materials list. Callers that
-            // pass a fresh name each time, such as the lavender and barrier helpers, create a new
-            // material on every call.
+            // pass a fresh name each time, such as the lavender sprigs, create a new material on
+            // every call; SharedMat reuses the one already made under a name.
             var m = new Material(Shader.Find("Standard")) { name = name, color = color, enableInstancing = true };
             m.SetFloat("_Glossiness", gloss);
             // A missing resource leaves mainTexture null and the material untextured; no error is
@@ -70,6 +71,8 @@ namespace Podkova
             materials.Add(m);
             return m;
         }
+
+        Material SharedMat(string name, Color color) => materials.Find(m => m.name == name) ?? Mat(name, color);
 
         public static GameObject Shape(string name, PrimitiveType type, Vector3 p, Vector3 size, Material m, Transform parent = null)
         {
@@ -477,8 +480,9 @@ namespace Podkova
                 var ring = new GameObject("Vodicí kruh").AddComponent<LineRenderer>();
                 ring.transform.SetParent(gate.root.transform, false);
                 ring.useWorldSpace = false; ring.loop = true; ring.positionCount = 48; ring.widthMultiplier = .065f;
-                // Each ring creates its own material, so every gate adds a new one.
-                ring.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+                // The rings share one material; Highlight colours each ring on its own.
+                if (!rings) rings = new Material(Shader.Find("Sprites/Default"));
+                ring.sharedMaterial = rings;
                 for (int k = 0; k < 48; k++)
                 {
                     float a = k * Mathf.PI * 2 / 48;
@@ -502,7 +506,7 @@ namespace Podkova
             {
                 float x = side * g.width * .5f;
                 Shape("Stojan", PrimitiveType.Cube, new Vector3(x, .7f, 0), new Vector3(natural ? .14f : .27f, 1.4f, .2f), natural ? wood : cream, t);
-                Shape("Vlajka", PrimitiveType.Cube, new Vector3(x, 1.5f, 0), new Vector3(.32f, .25f, .035f), side < 0 ? cream : Mat("Červená vlajka", Catalog.Hex("#923e35")), t);
+                Shape("Vlajka", PrimitiveType.Cube, new Vector3(x, 1.5f, 0), new Vector3(.32f, .25f, .035f), side < 0 ? cream : SharedMat("Červená vlajka", Catalog.Hex("#923e35")), t);
                 if (!natural) Shape("Patka", PrimitiveType.Cube, new Vector3(x, .08f, 0), new Vector3(.8f, .16f, 1), cream, t);
             }
             if (natural)
@@ -523,15 +527,14 @@ namespace Podkova
                     for (int a = 0; a < 8; a++)
                     {
                         float x = -g.width * .5f + a * g.width / 8;
-                        // Alternating by a+b gives a checker pattern between rows. CatalogPad
-                        // makes a new material on each call.
+                        // Alternating by a+b gives a checker pattern between rows.
                         Beam("Barevná bariéra", new Vector3(x, y, 0), new Vector3(x + g.width / 8, y, 0), .055f, (a + b) % 2 == 0 ? cream : CatalogPad(index), t);
                     }
                 }
             }
         }
 
-        Material CatalogPad(int i) => Mat("Bariéra" + i, i % 2 == 0 ? Catalog.Hex("#31566a") : Catalog.Hex("#735143"), null);
+        Material CatalogPad(int i) => SharedMat("Bariéra" + i, i % 2 == 0 ? Catalog.Hex("#31566a") : Catalog.Hex("#735143"));
 
         public void Highlight(int index)
         {

@@ -48,6 +48,12 @@ namespace Podkova.Tests
             Assert.Equal(3 * 8, Parts(world.gates[0], "Barevná bariéra"));
             var pad = new Color(0x31 / 255f, 0x56 / 255f, 0x6a / 255f);
             Assert.Equal(12, world.gates[0].root.transform.Cast<Transform>().Count(t => t.gameObject.name == "Barevná bariéra" && t.GetComponent<Renderer>().sharedMaterial.color.Equals(pad)));
+            // Cream, the red flag, one pad per jump and the rings' material, kept over a rebuild.
+            Material[] Used() => world.gates.SelectMany(g => g.root.transform.Cast<Transform>()).Select(t => t.GetComponent<Renderer>()).Where(r => r).Select(r => r.sharedMaterial).Distinct().ToArray();
+            var used = Used();
+            world.MakeCourse(2, 0);
+            Assert.Equal(8, used.Length);
+            Assert.Equal(used, Used());
             PlayerLoop.RunFrame();
             Assert.Equal(world.gates.Select(g => g.root.transform), world.courseRoot.Cast<Transform>());
         }
