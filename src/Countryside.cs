@@ -40,21 +40,21 @@ namespace Podkova
             // Rectangle-style distance around the dressage terrace (centre x=-50, z=25, half-sizes
             // 14 by 28). Inside it the factor is 0; it ramps to 1 over 10 m outside, so the wave
             // is flattened to zero there.
-            float southRegion = Mathf.Clamp01((Mathf.Max(Mathf.Abs(x + 50) - 14, Mathf.Abs(z - 25) - 28)) / 10);
+            float dressageRegion = Mathf.Clamp01((Mathf.Max(Mathf.Abs(x + 50) - 14, Mathf.Abs(z - 25) - 28)) / 10);
             // Same box falloff around the show-jumping ring (centre x=46, z=19, half-sizes 23 by
             // 33), ramping over 12 m. Because the factors multiply, any one region at 0 levels the
             // ground whatever the others are.
-            float parkourRegion = Mathf.Clamp01((Mathf.Max(Mathf.Abs(x - 46) - 23, Mathf.Abs(z - 19) - 33)) / 12);
+            float jumpingRegion = Mathf.Clamp01((Mathf.Max(Mathf.Abs(x - 46) - 23, Mathf.Abs(z - 19) - 33)) / 12);
             // Flattened areas end up at height 0, which matches the arena and yard slabs placed
             // near y=0 by absolute coordinates rather than through At.
-            float hillContour = wave * flatnessNearExercise * southRegion * parkourRegion;
+            float hillContour = wave * flatnessNearExercise * dressageRegion * jumpingRegion;
             // Level the ground around the oval water crossing,
             // then return to the rolling ground beyond it.
-            float homeRadius = new Vector2((x - 18) / 16, (z - 108) / 12).magnitude;
-            // homeRadius is 1 on the edge of an ellipse with 16 by 12 m radii centred on the
+            float waterRadius = new Vector2((x - 18) / 16, (z - 108) / 12).magnitude;
+            // waterRadius is 1 on the edge of an ellipse with 16 by 12 m radii centred on the
             // water. Below 0.65 the track factor is 0 and the height is pinned to 2, just under
             // the water disc at 2.14; it blends back to the hills by 1.2.
-            float track = Mathf.SmoothStep(0, 1, Mathf.Clamp01((homeRadius - 0.65f) / 0.55f));
+            float track = Mathf.SmoothStep(0, 1, Mathf.Clamp01((waterRadius - 0.65f) / 0.55f));
             return Mathf.Lerp(2, hillContour, track);
         }
 
