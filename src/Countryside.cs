@@ -528,13 +528,13 @@ namespace Podkova
                     {
                         float x = -g.width * .5f + a * g.width / 8;
                         // Alternating by a+b gives a checker pattern between rows.
-                        Beam("Barevná bariéra", new Vector3(x, y, 0), new Vector3(x + g.width / 8, y, 0), .055f, (a + b) % 2 == 0 ? cream : CatalogPad(index), t);
+                        Beam("Barevná bariéra", new Vector3(x, y, 0), new Vector3(x + g.width / 8, y, 0), .055f, (a + b) % 2 == 0 ? cream : BarMat(index), t);
                     }
                 }
             }
         }
 
-        Material CatalogPad(int i) => SharedMat("Bariéra" + i, i % 2 == 0 ? Catalog.Hex("#31566a") : Catalog.Hex("#735143"));
+        Material BarMat(int i) => SharedMat("Bariéra" + i, i % 2 == 0 ? Catalog.Hex("#31566a") : Catalog.Hex("#735143"));
 
         public void Highlight(int index)
         {
