@@ -249,9 +249,9 @@ namespace Podkova
         {
             // Dressage square 20 x 40 m on a terrace above the stable.
             Shape("Drezurní obdélník 20 × 40", PrimitiveType.Cube, new Vector3(-50, .025f, 25), new Vector3(22, .05f, 42), sand, transform);
-            // Runs only for x=-20 and x=20, giving the short ends at z=5 and z=45.
-            for (int x = -20; x <= 20; x += 40)
-                Fence(new Vector3(-60, 0, 25 + x), new Vector3(-40, 0, 25 + x), 8, true);
+            // Runs only for dz=-20 and dz=20, giving the short ends at z=5 and z=45.
+            for (int dz = -20; dz <= 20; dz += 40)
+                Fence(new Vector3(-60, 0, 25 + dz), new Vector3(-40, 0, 25 + dz), 8, true);
             Fence(new Vector3(-60, 0, 5), new Vector3(-60, 0, 45), 16, true);
             Fence(new Vector3(-40, 0, 5), new Vector3(-40, 0, 45), 16, true);
             string[] letters = { "A", "K", "E", "H", "C", "M", "B", "F" };
