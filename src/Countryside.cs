@@ -483,9 +483,9 @@ namespace Podkova
                 // The rings share one material; Highlight colours each ring on its own.
                 if (!rings) rings = new Material(Shader.Find("Sprites/Default"));
                 ring.sharedMaterial = rings;
-                for (int k = 0; k < 48; k++)
+                for (int k = 0; k < ring.positionCount; k++)
                 {
-                    float a = k * Mathf.PI * 2 / 48;
+                    float a = k * Mathf.PI * 2 / ring.positionCount;
                     ring.SetPosition(k, new Vector3(Mathf.Sin(a) * 2.2f, .08f, Mathf.Cos(a) * 2.2f));
                 }
                 gate.ring = ring;
